@@ -302,7 +302,7 @@ namespace PeerMediaManager
                     {
                         System.Diagnostics.Trace.Write("PMPlayer - Lost Connect Error via Trace!");
 
-                        var pipeClient = new System.IO.Pipes.NamedPipeClientStream("localhost", "streaming_feedback", System.IO.Pipes.PipeDirection.InOut);
+                        var pipeClient = new System.IO.Pipes.NamedPipeClientStream(".", "streaming_feedback", System.IO.Pipes.PipeDirection.InOut);
                         // Connect with no timeout blocks the notification thread until a server
                         // named streaming_feedback exists on this machine.
                         pipeClient.Connect();
