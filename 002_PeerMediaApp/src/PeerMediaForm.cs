@@ -138,6 +138,11 @@ namespace PeerMediaApp
 
             //instantiate
             this.mPeerMedia = PeerMediaManager.PeerMediaManagement.Instance;
+
+            //check the desktop streamer every TIMEOUT_CHECK ms
+            theTimer.Tick += new EventHandler(TimerEventProcessor);
+            theTimer.Interval = TIMEOUT_CHECK;
+            theTimer.Start();
         }
     }
 }
