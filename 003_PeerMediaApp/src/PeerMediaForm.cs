@@ -60,6 +60,7 @@ namespace PeerMediaApp
 			this.notifyIconPeerMedia.Text = "PeerMedia";
 			this.notifyIconPeerMedia.Visible = true;
             this.contextMenuStripPeerMedia.Name = "contextMenuStrip1";
+            this.contextMenuStripPeerMedia.Items.Add("Exit", null, new System.EventHandler(this.miExit_Click));
 
 			this.Text = String.Empty;
 			this.ControlBox = false;

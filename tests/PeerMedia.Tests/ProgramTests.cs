@@ -97,5 +97,16 @@ namespace PeerMediaManager.Tests
                 Assert.True(app.Process.WaitForExit(2 * TIMEOUT_CHECK));
             });
         }
+
+        [Fact]
+        public void PeerMediaAppStreamsFromItsArguments()
+        {
+            using (RunningProgram app = RunningProgram.Mono("003_PeerMediaApp", "PeerMediaApp.exe", "2130772483 5001 25 1000000 0 0"))
+            {
+                Assert.True(app.WaitForOutput("PMPlayer: playing to 127.1.2.3:5001, wanted feature 4, feature options 514"));
+                Assert.Contains("PM_Feature_Video_FPS VALUE=25", app.Output);
+                Assert.Contains("PM_VS_VideoEncoder_Option_BitRate=1000000, PM_VS_VideoEncoder_Option_Flags=2", app.Output);
+            }
+        }
     }
 }
