@@ -85,6 +85,15 @@ namespace PeerMediaManager.Tests
             }
         }
 
+        private static void Command(string arguments)
+        {
+            using (RunningProgram cmd = RunningProgram.Mono("004_PeerMediaCmdApp", "PeerMediaCmdApp.exe", arguments))
+            {
+                Assert.True(cmd.Process.WaitForExit(15000));
+                Assert.Equal(0, cmd.Process.ExitCode);
+            }
+        }
+
         [Fact]
         public void PeerMediaAppRunsUntilTheDesktopStreamerEnds()
         {
@@ -107,6 +116,29 @@ namespace PeerMediaManager.Tests
                 Assert.Contains("PM_Feature_Video_FPS VALUE=25", app.Output);
                 Assert.Contains("PM_VS_VideoEncoder_Option_BitRate=1000000, PM_VS_VideoEncoder_Option_Flags=2", app.Output);
             }
+        }
+
+        [Fact]
+        public void PeerMediaCmdAppSetsTheProfileInPeerMediaApp()
+        {
+            WithPeerMediaApp((streamer, app) =>
+            {
+                Command("1 2 0");
+                Assert.Contains("PM_VS_VideoEncoder_OptionSet_OEM PM_VS_VideoEncoder_Option_Profile=2", app.Output);
+            });
+        }
+
+        [Fact]
+        public void PeerMediaCmdAppStartsAndStopsTheStreamInPeerMediaApp()
+        {
+            WithPeerMediaApp((streamer, app) =>
+            {
+                Command("6 2130706433 5000");
+                Assert.True(app.WaitForOutput("PMPlayer: playing to 127.0.0.1:5000"));
+
+                Command("7 0 0");
+                Assert.True(app.WaitForOutput("PMPlayer: stopped"));
+            });
         }
     }
 }
