@@ -40,9 +40,16 @@ namespace PeerMediaManager.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
-            Process.OutputDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
             Process.Start();
-            Process.BeginOutputReadLine();
+            // Read on one thread of its own: Mono may drop lines given to OutputDataReceived.
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Process.StandardOutput.ReadLine()) != null)
+                {
+                    lock (output) output.AppendLine(line);
+                }
+            }) { IsBackground = true }.Start();
         }
 
         public string Output
@@ -124,7 +131,7 @@ namespace PeerMediaManager.Tests
             WithPeerMediaApp((streamer, app) =>
             {
                 Command("1 2 0");
-                Assert.Contains("PM_VS_VideoEncoder_OptionSet_OEM PM_VS_VideoEncoder_Option_Profile=2", app.Output);
+                Assert.True(app.WaitForOutput("PM_VS_VideoEncoder_OptionSet_OEM PM_VS_VideoEncoder_Option_Profile=2"));
             });
         }
 
