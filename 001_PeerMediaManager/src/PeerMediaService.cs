@@ -62,6 +62,7 @@ namespace PeerMediaManager
         private const int ShiftIPD = 24;
 
         private static PeerMediaService instance;
+        private static readonly object instanceLock = new object();
 
         /// <summary>
         /// Handlers are registered before LoginDomain so the login status notification has a
@@ -84,19 +85,22 @@ namespace PeerMediaManager
         }
 
         /// <summary>
-        /// Lazy creation with no lock, so two threads touching Instance for the first time may each
-        /// build a service and sign in twice.
+        /// Lazy creation under a lock, so two threads touching Instance for the first time share one
+        /// service and sign in once.
         /// </summary>
         public static PeerMediaService Instance
         {
             get
             {
-                if (instance == null)
+                lock (instanceLock)
                 {
-                    instance = new PeerMediaService();
-                }
+                    if (instance == null)
+                    {
+                        instance = new PeerMediaService();
+                    }
 
-                return instance;
+                    return instance;
+                }
             }
         }
 
@@ -109,9 +113,17 @@ namespace PeerMediaManager
             m_iOSversion = iOSversion;
             m_iAudioEnabled = iAudioEnabled;
 
-            // Resetting to MEDIA_STARTING re-arms the one-shot start in OnLanDomainStatusChange.
-            // This call does not start playback itself; the next successful LAN login does.
-            m_iState = MEDIA_STARTING;
+            // Before any successful LAN login, MEDIA_STARTING lets the next one start playback in
+            // OnLanDomainStatusChange. Once a login has succeeded, this call starts it itself.
+            if (m_DomainHandle == IntPtr.Zero)
+            {
+                m_iState = MEDIA_STARTING;
+            }
+            else
+            {
+                m_iState = MEDIA_STARTED;
+                StartStreamer();
+            }
         }
 
         public void StopMedia()
@@ -239,10 +251,10 @@ namespace PeerMediaManager
                         // The handle is stored before StartStreamer runs because the record copies
                         // it into DomainHandle.
                         m_DomainHandle = (IntPtr)theData["DOMAINHANDLE"];
-                        // Only the first successful login after StartMedia starts the streamer.
-                        // Later login notifications see MEDIA_STARTED and do nothing until
-                        // StartMedia resets the state.
-                        if (m_iState == MEDIA_STARTING)
+                        // A login starts the streamer only after StartMedia has given its settings
+                        // and not started it itself. Later login notifications see MEDIA_STARTED
+                        // and do nothing.
+                        if (m_iState == MEDIA_STARTING && m_iFramerate != -1)
                         {
                             m_iState = MEDIA_STARTED;
                             StartStreamer();
@@ -302,22 +314,24 @@ namespace PeerMediaManager
                     {
                         System.Diagnostics.Trace.Write("PMPlayer - Lost Connect Error via Trace!");
 
-                        var pipeClient = new System.IO.Pipes.NamedPipeClientStream(".", "streaming_feedback", System.IO.Pipes.PipeDirection.InOut);
-                        // Connect with no timeout blocks the notification thread until a server
-                        // named streaming_feedback exists on this machine.
-                        pipeClient.Connect();
-
-                        if (pipeClient.IsConnected)
+                        using (var pipeClient = new System.IO.Pipes.NamedPipeClientStream(".", "streaming_feedback", System.IO.Pipes.PipeDirection.InOut))
                         {
-                            uint nReason = (uint)PMFeedbackReason.PMFeedbackReason_CannotConnectA;
+                            // Connect waits at most one second for a server named
+                            // streaming_feedback on this machine, then throws TimeoutException.
+                            pipeClient.Connect(1000);
 
-                            // BitConverter uses machine byte order, so the reader gets a 4-byte
-                            // little-endian reason code on x86.
-                            Byte[] bytesT = BitConverter.GetBytes(nReason);
-                            System.Diagnostics.Trace.Write("Sent string length:" + bytesT.Count());
+                            if (pipeClient.IsConnected)
+                            {
+                                uint nReason = (uint)PMFeedbackReason.PMFeedbackReason_CannotConnectA;
 
-                            pipeClient.Write(bytesT, 0, bytesT.Count());
-                            pipeClient.Flush();
+                                // BitConverter uses machine byte order, so the reader gets a 4-byte
+                                // little-endian reason code on x86.
+                                Byte[] bytesT = BitConverter.GetBytes(nReason);
+                                System.Diagnostics.Trace.Write("Sent string length:" + bytesT.Count());
+
+                                pipeClient.Write(bytesT, 0, bytesT.Count());
+                                pipeClient.Flush();
+                            }
                         }
 
                     }
@@ -329,6 +343,10 @@ namespace PeerMediaManager
                 catch (System.ObjectDisposedException ex)
                 {
                     System.Diagnostics.Trace.Write("ObjectDisposedException:" + ex.Message + "Restart pipe server...");
+                }
+                catch (System.TimeoutException ex)
+                {
+                    System.Diagnostics.Trace.Write("TimeoutException:" + ex.Message + "Restart pipe server...");
                 }
             }
         }
@@ -509,6 +527,7 @@ namespace PeerMediaManager
         private const int HW_ENCODER_INTEL = 1;
 
         private static EncoderOption instance;
+        private static readonly object instanceLock = new object();
         private static string VSCONFIG_DEFAULT = "Default";
         private static string PM_VSP_CONFIG_VSVIDEOENCODER_NAME = "PM_VSP_VSVideoEncoder_Name";
         private static string PM_VSP_CONFIG_VSPFILTER_NAME = "PM_VSP_VSPFilter_Name";
@@ -530,12 +549,15 @@ namespace PeerMediaManager
         {
             get
             {
-                if (instance == null)
+                lock (instanceLock)
                 {
-                    instance = new EncoderOption();
-                }
+                    if (instance == null)
+                    {
+                        instance = new EncoderOption();
+                    }
 
-                return instance;
+                    return instance;
+                }
             }
         }
 

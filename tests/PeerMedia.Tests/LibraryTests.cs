@@ -122,8 +122,9 @@ namespace PeerMediaManager.Tests
                 Thread.Sleep(2500);
                 Assert.Equal(1, output.Count("playing to"));
 
+                // Signed in by now, StartMedia plays before it returns.
                 new PeerMediaCmdReceiver().StartMedia(2130706433, 6000);
-                Assert.True(Wait.For(() => output.Count("playing to 127.0.0.1:6000") == 1, 5000));
+                Assert.Equal(1, output.Count("playing to 127.0.0.1:6000"));
                 Assert.Single(fps);
             }
         }
@@ -151,6 +152,11 @@ namespace PeerMediaManager.Tests
         public async Task PlayingCheckpointSendsTheReasonToTheFeedbackPipe()
         {
             PeerMediaService service = PeerMediaService.Instance;
+
+            // With no server the checkpoint gives up and the notification thread goes on.
+            Task unanswered = Task.Run(() => Post("Notification_CheckPoints", "CHECKPOINT", PMCheckPointType.PMCheckPointType_PMPlayerPlaying));
+            Assert.Same(unanswered, await Task.WhenAny(unanswered, Task.Delay(10000)));
+
             using (NamedPipeServerStream server = new NamedPipeServerStream("streaming_feedback", PipeDirection.InOut))
             {
                 Task connected = server.WaitForConnectionAsync();
