@@ -26,7 +26,7 @@ namespace PeerMediaCmdApp
 		private NotifyIcon notifyIconPeerMedia;
 		private ContextMenuStrip contextMenuStripPeerMedia;
 
-		private string strNotification;
+		private string strNotification = "N/A";
 		int iAction;
 
 		private System.ComponentModel.IContainer components;
@@ -74,8 +74,8 @@ namespace PeerMediaCmdApp
 		}
 
 		/// <summary>
-		/// Returns the balloon text for cmd; if the channel or proxy cannot be made, or cmd is
-		/// above 7, the text stays null.
+		/// Returns the balloon text for cmd; if the channel, proxy or remote call fails, or cmd is
+		/// above 7, the text stays N/A.
 		/// </summary>
 		private string PeerMediaControl(int cmd, uint val1, int val2)
 		{
@@ -94,93 +94,93 @@ namespace PeerMediaCmdApp
 				// create an instance of the remote object
 				recvCmd = (PeerMediaCmdReceiver)Activator.GetObject(typeof(PeerMediaCmdReceiver), 
 					"ipc://ServerChannel/RemoteObject");
+
+				if (recvCmd != null) {
+					// NONE is tested with its own if, so it falls through the else-if chain below
+					// without matching anything else.
+					if (cmd == NONE) {
+						string strCmd = string.Format("Nothing to do ..."); // Display hint in notify Icon
+						strNotification = strCmd;
+					}
+					if (cmd == CONFIG_PROFILE) {
+						ret = recvCmd.SetProfile(val1);	
+						// The server's reply, not val1, picks the label: 1 to 4 map to Baseline, Main,
+						// High and High10, and anything else shows N/A.
+						if (ret == 1) {
+							string strCmd = string.Format("Profile: Baseline"); // Display hint in notify Icon
+							strNotification = strCmd;
+						} else if (ret == 2) {
+							string strCmd = string.Format("Profile: Main");
+							strNotification = strCmd;
+						} else if (ret == 3) {
+							string strCmd = string.Format("Profile: High");
+							strNotification = strCmd;
+						} else if (ret == 4) {
+							string strCmd = string.Format("Profile: High10");
+							strNotification = strCmd;
+						} else {
+							string strCmd = string.Format("Profile: N/A");
+							strNotification = strCmd;
+						}
+					}
+					else if (cmd == CONFIG_FRAMERATE) {
+						ret = recvCmd.SetFramerate(val1);
+						// ret is unsigned, so this test always passes and the N/A branch cannot be
+						// reached.
+						if (ret >= 0) {
+							string strCmd = string.Format("Framerate {0} fps", ret); // Display hint in notify Icon
+							strNotification = strCmd;
+						} else {
+							string strCmd = string.Format("Framerate: N/A");
+							strNotification = strCmd;
+						}
+					}
+					else if (cmd == CONFIG_BITRATE) {
+						ret = recvCmd.SetBitrate(val1);
+						if (ret >= 0) {
+							// The 0,0 format adds group separators, so 2500000 shows as "2,500,000"
+							// with the current culture's separator.
+							string strCmd = string.Format("Bitrate {0:0,0} bits/s", ret); // Display hint in notify Icon
+							strNotification = strCmd;
+						} else {
+							string strCmd = string.Format("Bitrate: N/A");
+							strNotification = strCmd;
+						}
+					}
+					else if (cmd == CONFIG_HW_ENCODER) {
+						ret = recvCmd.SetHardwareEncoder(val1);
+						// Any non-zero reply is shown as enabled.
+						if (ret == 0) {
+							string strCmd = string.Format("H/W encoder: N/A"); // Display hint in notify Icon
+							strNotification = strCmd;
+						} else {
+							string strCmd = string.Format("Enable Intel H/W encoder"); // Display hint in notify Icon
+							strNotification = strCmd;
+						}
+					}
+					else if (cmd == CONFIG_WIN7_AERO) {
+						ret = recvCmd.SetEnableWin7Aero(val1);
+						if (ret == 0) {
+							string strCmd = string.Format("Disable Win7 Aero"); // Display hint in notify Icon
+							strNotification = strCmd;
+						} else {
+							string strCmd = string.Format("Enable Win7 Aero"); // Display hint in notify Icon
+							strNotification = strCmd;
+						}
+					}
+					else if (cmd == START_MEDIA) {
+						recvCmd.StartMedia(val1, val2);
+						string strCmd = string.Format("Starting Streamer ..."); // Display hint in notify Icon
+						strNotification = strCmd;
+					}
+					else if (cmd == STOP_MEDIA) {
+						recvCmd.StopMedia();
+						string strCmd = string.Format("Stopping Streamer ..."); // Display hint in notify Icon
+						strNotification = strCmd;
+					}	
+				}
 			} catch (Exception eSender) {
 				Console.WriteLine(eSender);
-			}
-
-			if (recvCmd != null) {
-				// NONE is tested with its own if, so it falls through the else-if chain below
-				// without matching anything else.
-				if (cmd == NONE) {
-					string strCmd = string.Format("Nothing to do ..."); // Display hint in notify Icon
-					strNotification = strCmd;
-				}
-				if (cmd == CONFIG_PROFILE) {
-					ret = recvCmd.SetProfile(val1);	
-					// The server's reply, not val1, picks the label: 1 to 4 map to Baseline, Main,
-					// High and High10, and anything else shows N/A.
-					if (ret == 1) {
-						string strCmd = string.Format("Profile: Baseline"); // Display hint in notify Icon
-						strNotification = strCmd;
-					} else if (ret == 2) {
-						string strCmd = string.Format("Profile: Main");
-						strNotification = strCmd;
-					} else if (ret == 3) {
-						string strCmd = string.Format("Profile: High");
-						strNotification = strCmd;
-					} else if (ret == 4) {
-						string strCmd = string.Format("Profile: High10");
-						strNotification = strCmd;
-					} else {
-						string strCmd = string.Format("Profile: N/A");
-						strNotification = strCmd;
-					}
-				}
-				else if (cmd == CONFIG_FRAMERATE) {
-					ret = recvCmd.SetFramerate(val1);
-					// ret is unsigned, so this test always passes and the N/A branch cannot be
-					// reached.
-					if (ret >= 0) {
-						string strCmd = string.Format("Framerate {0} bits/s", ret); // Display hint in notify Icon
-						strNotification = strCmd;
-					} else {
-						string strCmd = string.Format("Framerate: N/A");
-						strNotification = strCmd;
-					}
-				}
-				else if (cmd == CONFIG_BITRATE) {
-					ret = recvCmd.SetBitrate(val1);
-					if (ret >= 0) {
-						// The 0,0 format adds group separators, so 2500000 shows as "2,500,000"
-						// with the current culture's separator.
-						string strCmd = string.Format("Bitrate {0:0,0} bits/s", ret); // Display hint in notify Icon
-						strNotification = strCmd;
-					} else {
-						string strCmd = string.Format("Bitrate: N/A");
-						strNotification = strCmd;
-					}
-				}
-				else if (cmd == CONFIG_HW_ENCODER) {
-					ret = recvCmd.SetHardwareEncoder(val1);
-					// Any non-zero reply is shown as enabled.
-					if (ret == 0) {
-						string strCmd = string.Format("H/W encoder: N/A"); // Display hint in notify Icon
-						strNotification = strCmd;
-					} else {
-						string strCmd = string.Format("Enable Intel H/W encoder"); // Display hint in notify Icon
-						strNotification = strCmd;
-					}
-				}
-				else if (cmd == CONFIG_WIN7_AERO) {
-					ret = recvCmd.SetEnableWin7Aero(val1);
-					if (ret == 0) {
-						string strCmd = string.Format("Disable Win7 Aero"); // Display hint in notify Icon
-						strNotification = strCmd;
-					} else {
-						string strCmd = string.Format("Enable Win7 Aero"); // Display hint in notify Icon
-						strNotification = strCmd;
-					}
-				}
-				else if (cmd == START_MEDIA) {
-					recvCmd.StartMedia(val1, val2);
-					string strCmd = string.Format("Starting Streamer ..."); // Display hint in notify Icon
-					strNotification = strCmd;
-				}
-				else if (cmd == STOP_MEDIA) {
-					recvCmd.StopMedia();
-					string strCmd = string.Format("Stopping Streamer ..."); // Display hint in notify Icon
-					strNotification = strCmd;
-				}	
 			}
 			return strNotification;
 		}
@@ -212,6 +212,11 @@ namespace PeerMediaCmdApp
 				if (components != null) 
 				{
 					components.Dispose();
+				}
+				if (containerPeerMedia != null)
+				{
+					notifyIconPeerMedia.Icon.Dispose();
+					containerPeerMedia.Dispose();
 				}
 			}
 			base.Dispose( disposing );

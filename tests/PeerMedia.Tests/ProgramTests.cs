@@ -128,6 +128,9 @@ namespace PeerMediaManager.Tests
         [Fact]
         public void PeerMediaCmdAppSetsTheProfileInPeerMediaApp()
         {
+            // With no 002 to answer, the command still ends cleanly.
+            Command("1 2 0");
+
             WithPeerMediaApp((streamer, app) =>
             {
                 Command("1 2 0");
