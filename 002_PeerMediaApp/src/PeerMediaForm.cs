@@ -48,14 +48,19 @@ namespace PeerMediaApp
         );
 
         /// <summary>
-        /// Only disposes components when called with disposing true; base.Dispose runs in every
-        /// case.
+        /// Only disposes components, the tray icon's container and the loaded icon when called
+        /// with disposing true; base.Dispose runs in every case.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (containerPeerMedia != null))
+            {
+                notifyIconPeerMedia.Icon.Dispose();
+                containerPeerMedia.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -107,8 +112,7 @@ namespace PeerMediaApp
 
             //setup ui
             this.containerPeerMedia = new System.ComponentModel.Container();
-            // Owned by containerPeerMedia, not by components, so the Dispose override never
-            // reaches the icon or menu.
+            // Owned by containerPeerMedia, which the Dispose override releases.
             this.notifyIconPeerMedia = new System.Windows.Forms.NotifyIcon(this.containerPeerMedia);
             this.contextMenuStripPeerMedia = new System.Windows.Forms.ContextMenuStrip(this.containerPeerMedia);
 

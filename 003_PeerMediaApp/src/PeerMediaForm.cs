@@ -65,7 +65,6 @@ namespace PeerMediaApp
 			this.Text = String.Empty;
 			this.ControlBox = false;
 			this.WindowState = FormWindowState.Minimized;
-			this.Load += new System.EventHandler(this.PeerMediaForm_Load);
 
 			// Arguments are positional. Fewer than six, or a non-numeric value, throws here,
 			// before StartMedia is called.
@@ -112,6 +111,10 @@ namespace PeerMediaApp
         {
             if (disposing && components != null) {
                 components.Dispose();
+            }
+            if (disposing && containerPeerMedia != null) {
+                notifyIconPeerMedia.Icon.Dispose();
+                containerPeerMedia.Dispose();
             }
             base.Dispose(disposing);
         }
