@@ -68,16 +68,16 @@ namespace PeerMediaApp
 
 			// Arguments are positional. Fewer than six, or a non-numeric value, throws here,
 			// before StartMedia is called.
-			uint filehandle = Convert.ToUInt32(args[0]);
-			int slidemode = Convert.ToInt32(args[1]);
-			int bitrate = Convert.ToInt32(args[2]);
-			int displayID = Convert.ToInt32(args[3]);
-			int width = Convert.ToInt32(args[4]);
-			int height = Convert.ToInt32(args[5]);
+			uint ip = Convert.ToUInt32(args[0]);
+			int port = Convert.ToInt32(args[1]);
+			int iFramerate = Convert.ToInt32(args[2]);
+			int iBitrate = Convert.ToInt32(args[3]);
+			int iOSversion = Convert.ToInt32(args[4]);
+			int iAudioEnabled = Convert.ToInt32(args[5]);
 
             mPeerMedia = PeerMediaManagement.Instance;
 			
-			mPeerMedia.StartMedia(filehandle, slidemode, bitrate, displayID, width, height);
+			mPeerMedia.StartMedia(ip, port, iFramerate, iBitrate, iOSversion, iAudioEnabled);
 
             theTimer = new System.Windows.Forms.Timer();
             theTimer.Tick += new EventHandler(TimerEventProcessor);
