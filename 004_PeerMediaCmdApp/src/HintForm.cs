@@ -99,28 +99,22 @@ namespace PeerMediaCmdApp
 					// NONE is tested with its own if, so it falls through the else-if chain below
 					// without matching anything else.
 					if (cmd == NONE) {
-						string strCmd = string.Format("Nothing to do ..."); // Display hint in notify Icon
-						strNotification = strCmd;
+						strNotification = "Nothing to do ..."; // Display hint in notify Icon
 					}
 					if (cmd == CONFIG_PROFILE) {
 						ret = recvCmd.SetProfile(val1);	
 						// The server's reply, not val1, picks the label: 1 to 4 map to Baseline, Main,
 						// High and High10, and anything else shows N/A.
 						if (ret == 1) {
-							string strCmd = string.Format("Profile: Baseline"); // Display hint in notify Icon
-							strNotification = strCmd;
+							strNotification = "Profile: Baseline"; // Display hint in notify Icon
 						} else if (ret == 2) {
-							string strCmd = string.Format("Profile: Main");
-							strNotification = strCmd;
+							strNotification = "Profile: Main";
 						} else if (ret == 3) {
-							string strCmd = string.Format("Profile: High");
-							strNotification = strCmd;
+							strNotification = "Profile: High";
 						} else if (ret == 4) {
-							string strCmd = string.Format("Profile: High10");
-							strNotification = strCmd;
+							strNotification = "Profile: High10";
 						} else {
-							string strCmd = string.Format("Profile: N/A");
-							strNotification = strCmd;
+							strNotification = "Profile: N/A";
 						}
 					}
 					else if (cmd == CONFIG_FRAMERATE) {
@@ -128,11 +122,9 @@ namespace PeerMediaCmdApp
 						// ret is unsigned, so this test always passes and the N/A branch cannot be
 						// reached.
 						if (ret >= 0) {
-							string strCmd = string.Format("Framerate {0} fps", ret); // Display hint in notify Icon
-							strNotification = strCmd;
+							strNotification = string.Format("Framerate {0} fps", ret); // Display hint in notify Icon
 						} else {
-							string strCmd = string.Format("Framerate: N/A");
-							strNotification = strCmd;
+							strNotification = "Framerate: N/A";
 						}
 					}
 					else if (cmd == CONFIG_BITRATE) {
@@ -140,43 +132,35 @@ namespace PeerMediaCmdApp
 						if (ret >= 0) {
 							// The 0,0 format adds group separators, so 2500000 shows as "2,500,000"
 							// with the current culture's separator.
-							string strCmd = string.Format("Bitrate {0:0,0} bits/s", ret); // Display hint in notify Icon
-							strNotification = strCmd;
+							strNotification = string.Format("Bitrate {0:0,0} bits/s", ret); // Display hint in notify Icon
 						} else {
-							string strCmd = string.Format("Bitrate: N/A");
-							strNotification = strCmd;
+							strNotification = "Bitrate: N/A";
 						}
 					}
 					else if (cmd == CONFIG_HW_ENCODER) {
 						ret = recvCmd.SetHardwareEncoder(val1);
 						// Any non-zero reply is shown as enabled.
 						if (ret == 0) {
-							string strCmd = string.Format("H/W encoder: N/A"); // Display hint in notify Icon
-							strNotification = strCmd;
+							strNotification = "H/W encoder: N/A"; // Display hint in notify Icon
 						} else {
-							string strCmd = string.Format("Enable Intel H/W encoder"); // Display hint in notify Icon
-							strNotification = strCmd;
+							strNotification = "Enable Intel H/W encoder"; // Display hint in notify Icon
 						}
 					}
 					else if (cmd == CONFIG_WIN7_AERO) {
 						ret = recvCmd.SetEnableWin7Aero(val1);
 						if (ret == 0) {
-							string strCmd = string.Format("Disable Win7 Aero"); // Display hint in notify Icon
-							strNotification = strCmd;
+							strNotification = "Disable Win7 Aero"; // Display hint in notify Icon
 						} else {
-							string strCmd = string.Format("Enable Win7 Aero"); // Display hint in notify Icon
-							strNotification = strCmd;
+							strNotification = "Enable Win7 Aero"; // Display hint in notify Icon
 						}
 					}
 					else if (cmd == START_MEDIA) {
 						recvCmd.StartMedia(val1, val2);
-						string strCmd = string.Format("Starting Streamer ..."); // Display hint in notify Icon
-						strNotification = strCmd;
+						strNotification = "Starting Streamer ..."; // Display hint in notify Icon
 					}
 					else if (cmd == STOP_MEDIA) {
 						recvCmd.StopMedia();
-						string strCmd = string.Format("Stopping Streamer ..."); // Display hint in notify Icon
-						strNotification = strCmd;
+						strNotification = "Stopping Streamer ..."; // Display hint in notify Icon
 					}	
 				}
 			} catch (Exception eSender) {
