@@ -160,11 +160,8 @@ namespace PeerMediaManager
             }
 
             Dictionary<string, Object> theData = new Dictionary<string, Object>();
-            NotificationManagerManaged notification_manager = NotificationManagerManaged.defaultNotificationManager();
-
-            theData = new Dictionary<string, Object>();
-            theData.Add("VALUE", System.Convert.ToInt32(iFramerate));
-            notification_manager.PostNotification(PM_FEATURE_VIDEO_FPS, theData);
+            theData.Add("VALUE", iFramerate);
+            NotificationManager.PostNotification(PM_FEATURE_VIDEO_FPS, theData);
         }
 
         private void SetBitrate(int iBitrate)
@@ -179,11 +176,10 @@ namespace PeerMediaManager
             // Bit 0x2 marks the bitrate field as present. The OEM option set applies only fields
             // whose flag bit is set.
             uint flags = 0x0;
-            NotificationManagerManaged notification_manager = NotificationManagerManaged.defaultNotificationManager();
             flags |= 0x2; // PeerMedia:PeerMedia_FLAGS_ENCODER_BITRATE
-            theData.Add(PM_FEATURE_VIDEO_BPS, System.Convert.ToInt32(iBitrate));
+            theData.Add(PM_FEATURE_VIDEO_BPS, iBitrate);
             theData.Add(PM_FEATURE_VIDEOENCODER_OPTION, flags);
-            notification_manager.PostNotification(PM_VS_CONFIG_VIDEOENCODER_OPTIONSET_OEM, theData);
+            NotificationManager.PostNotification(PM_VS_CONFIG_VIDEOENCODER_OPTIONSET_OEM, theData);
         }
 
         private void StartStreamer()
@@ -234,9 +230,7 @@ namespace PeerMediaManager
             uint iPartC = ((ip << ShiftIPC) >> ShiftIPC) / IPClassC;
             uint iPartD = (ip << ShiftIPD) >> ShiftIPD;
 
-            string IPAddress = iPartA + "." + iPartB + "." + iPartC + "." + iPartD;
-
-            return IPAddress;
+            return iPartA + "." + iPartB + "." + iPartC + "." + iPartD;
         }
 
         private void OnLanDomainStatusChange(Dictionary<string, Object> theData)
@@ -624,19 +618,19 @@ namespace PeerMediaManager
                 flags |= 0x4000;
                 if (eProfile == PROFILE_BASELINE)
                 {
-                    theData.Add("PM_VS_VideoEncoder_Option_Profile", 1);
+                    theData.Add("PM_VS_VideoEncoder_Option_Profile", PROFILE_BASELINE);
                 }
                 else if (eProfile == PROFILE_MAIN)
                 {
-                    theData.Add("PM_VS_VideoEncoder_Option_Profile", 2);
+                    theData.Add("PM_VS_VideoEncoder_Option_Profile", PROFILE_MAIN);
                 }
                 else if (eProfile == PROFILE_HIGH)
                 {
-                    theData.Add("PM_VS_VideoEncoder_Option_Profile", 3);
+                    theData.Add("PM_VS_VideoEncoder_Option_Profile", PROFILE_HIGH);
                 }
                 else if (eProfile == PROFILE_HIGH10)
                 {
-                    theData.Add("PM_VS_VideoEncoder_Option_Profile", 4);
+                    theData.Add("PM_VS_VideoEncoder_Option_Profile", PROFILE_HIGH10);
                 }
             }
 
