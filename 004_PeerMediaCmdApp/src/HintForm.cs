@@ -163,8 +163,8 @@ namespace PeerMediaCmdApp
 						strNotification = "Stopping Streamer ..."; // Display hint in notify Icon
 					}	
 				}
-			} catch (Exception eSender) {
-				Console.WriteLine(eSender);
+			} catch (Exception ex) {
+				Console.WriteLine(ex);
 			}
 			return strNotification;
 		}
